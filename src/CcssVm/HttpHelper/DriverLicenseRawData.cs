@@ -1,0 +1,10 @@
+namespace GalroRia.CcssVm.HttpHelper
+{
+    /// <summary>
+    /// Holds the barcode text as one string field.
+    /// </summary>
+    public struct DriverLicenseRawData 
+    {
+        public string BarCodeRawData;
+    }
+}

@@ -1,0 +1,7 @@
+namespace GalroRia.CcssVm.HttpHelper
+{
+    /// <summary>
+    /// Same parameter list as OnLicenseInfoReady in HttpHelperEvents.
+    /// </summary>
+    public delegate void LicenseInfoReadyEventHandler(ComLicenseInfo3 AccountLicenses);
+}
