@@ -1,5 +1,3 @@
-using GalroRia.CcssVm.SyncModels;
-using GalroRia.CcssVm.SyncModels.HTTP_Server;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Concurrent;
@@ -13,7 +11,6 @@ using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Linq;
-using brCcssVm.Utilities.Security;
 using System.Management;
 using System.ComponentModel;
 

@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 
 using GalroRia.CcssVm.Client.Sync;
 using GalroRia.CcssVm.Client.Sync.Models;
-using brSecurityHelper;
 
 
 namespace GalroRia.CcssVm.HttpHelper
@@ -35,21 +34,6 @@ namespace GalroRia.CcssVm.HttpHelper
         public string RFIDUsersFileName { get; set; }
         public string SettingsToMigratePath { get; set; }
         public DBDownloadData DBDownldDatObj { get; set; }
-    }
-
-    /// <summary>
-    /// Each member tags the place a log entry came from. The member count also sizes the error
-    /// handler when LogFileName is set.
-    /// </summary>
-    internal enum HttpClientMethods : int
-    {
-        ClientSyncDataVBStart,
-        ClientSyncDataVBStop,
-        ClientSyncOnError,
-        OnInternetConnectionChanged,
-        OnNewUpdateEvent,
-        OnNewCredentailsRequest,
-        OnSyncCompleteEvent,
     }
 
     /// <summary>
@@ -148,8 +132,8 @@ namespace GalroRia.CcssVm.HttpHelper
                 // Stop and the sync callbacks that check this flag are dropped without a trace.
                 _LogErrors = true;
 
-                // The handler is sized by the number of names in HttpClientMethods, seven here.
-                // Adding or removing a member changes that size.
+                // The handler is sized by the number of names in HttpClientMethods, which must
+                // cover its largest value. Adding or removing a member changes that size.
                 HelperMethods.InitializeErrorHandler(Enum.GetNames(typeof(HttpClientMethods)).Length);
             }
         }

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using stdole;
 using System.Drawing.Imaging;
 using System.Security.Cryptography.X509Certificates;
-using brSecurityHelper;
 
 namespace GalroRia.CcssVm.HttpHelper
 {

@@ -1,4 +1,3 @@
-using GalroRia.CcssVm.SyncModels;
 using System.Reflection;
 
 namespace GalroRia.CcssVm.HttpHelper

@@ -1,5 +1,3 @@
-using GalroRia.MimeVex.HttpHelper;
-using GalroRia.MimeVex.SyncHelperMethods;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -9,7 +7,7 @@ using System.Net.Http.Headers;
 using System.Xml.Serialization;
 using System.Runtime.InteropServices;
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// COM-visible data holder for account registration results; exposed only through

@@ -1,12 +1,10 @@
-using GalroRia.MimeVex.HttpHelper;
-using GalroRia.MimeVex.SyncHelperMethods;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// COM collection of license records; filled by Add calls then frozen by

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// Detects image format from leading file bytes and converts COM pictures to images.

@@ -2,10 +2,9 @@ using System;
 using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
-using GalroRia.MimeVex.SyncHelperMethods;
 
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// One registry record; its lowercase public names match the deserialized fields.

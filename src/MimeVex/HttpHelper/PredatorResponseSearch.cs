@@ -3,10 +3,9 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Runtime.InteropServices;
 using System.Xml.Serialization;
-using GalroRia.MimeVex.SyncHelperMethods;
 using System.Drawing;
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// Deserialized registry search reply that also owns paging and background photo downloads for

@@ -1,5 +1,3 @@
-using GalroRia.MimeVex.HttpHelper;
-using GalroRia.MimeVex.SyncHelperMethods;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -7,7 +5,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Xml.Serialization;
 
-namespace GalroRia.MimeVex.HttpHelper
+namespace GalroRia.CcssVm.HttpHelper
 {
     /// <summary>
     /// JSON reply of a 2D barcode scan; property names map to the lowercase keys below.
