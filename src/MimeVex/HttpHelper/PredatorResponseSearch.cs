@@ -251,16 +251,16 @@ namespace GalroRia.CcssVm.HttpHelper
 
                                 if (i < offender[curPageImagesCountId].AvailableImages)
                                 {
-                                    DownloaderClient.DownloadAsync(offender[curPageImagesCountId].ImageUrl(i),
-                                                                   curPageImagesCountId, i);
-
-                                    // Wait state is reset after the request is queued; a
-                                    // completion arriving first would have its result overwritten.
+                                    // Wait state is reset before the request is queued, so a
+                                    // completion arriving first keeps its result.
                                     offender[curPageImagesCountId].WaitHandlesInPage[i] = new PageWaitHandleState
                                                                                              {
                                                                                                  ImageIsLoaded = false,
                                                                                                  ErrMessage = null
                                                                                              };
+
+                                    DownloaderClient.DownloadAsync(offender[curPageImagesCountId].ImageUrl(i),
+                                                                   curPageImagesCountId, i);
                                 }
 
                                 curPageImagesCountId++;
@@ -595,16 +595,13 @@ namespace GalroRia.CcssVm.HttpHelper
                 totalPages = 1000; //Max pages since 10 is min records allowed before paginating
                 for (short i = 10; i > 5; i -= 2)
                 {
-                    // Integer division happens before the assignment to double, so j holds a whole
-                    // number.
-                    j = totalRecordsInResponse / i;
+                    // Pages needed at i records a page, rounded up: 20/10 gives 2, 23/10 gives 3.
+                    j = (double)totalRecordsInResponse / i;
                     restRecords = totalRecordsInResponse % i;
 
                     if (restRecords == 0)
                     {
-                        // Round(j + 0.5) uses banker's rounding, e.g. 20/10: j = 2, Round(2.5) = 2
-                        // pages; 23/10: j = 2, Round(2.5) = 2, leaving 3 records uncovered.
-                        minPages = (short)Math.Round(j + 0.5);
+                        minPages = (short)Math.Ceiling(j);
 
                         if (minPages < totalPages)
                         {
@@ -615,7 +612,7 @@ namespace GalroRia.CcssVm.HttpHelper
                     }
                     else
                     {
-                        minPages = (short)Math.Round(j + 0.5);
+                        minPages = (short)Math.Ceiling(j);
                         if (minPages < totalPages)
                         {
                             totalPages = minPages;

@@ -1,0 +1,177 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using GalroRia.CcssVm.HttpHelper;
+using Xunit;
+using static HttpHelper.Tests.StandInFixture;
+
+namespace HttpHelper.Tests
+{
+    public class SearchAndLicenceTests : IClassFixture<StandInFixture>
+    {
+        private readonly StandInFixture _StandIn;
+
+        public SearchAndLicenceTests(StandInFixture standIn)
+        {
+            _StandIn = standIn;
+        }
+
+        private static Tuple<PredatorResponseSearch, string> Search(string address, string firstName, string lastName)
+        {
+            var client = new IDKHttpClient { ClientBaseAddress = address };
+            var completed = new TaskCompletionSource<Tuple<PredatorResponseSearch, string>>();
+            client.OnPredatorApiSearchCompleted += (response, error) => completed.TrySetResult(Tuple.Create(response, error));
+            client.SearchPredatorApi(firstName, lastName, "", "CA", new DateTime(1970, 1, 31), null, "desk", "pw", 98);
+            return Await(completed);
+        }
+
+        [Fact]
+        public void SearchFindsTheOffendersAndSetsUpTheirPages()
+        {
+            var result = Search(_StandIn.Address, "J", "Smith");
+
+            Assert.Null(result.Item2);
+            PredatorResponseSearch response = result.Item1;
+            Assert.Equal(3, response.count);
+            Assert.Equal(3, response.total_count);
+            Assert.Equal("Smith, John Quincy|Smith, Joanna|Smithson, Jake",
+                string.Join("|", Enumerable.Range(0, 3).Select(i => response.offenders((short)i).name)));
+            Assert.Equal(1, response.TotalPages);
+            Assert.Equal(3, response.MaxRecordsPerPage);
+            Assert.Equal(3, response.offenders(0).AvailableImages);
+            Assert.Equal(_StandIn.Address + "images/310102.png", response.offenders(0).ImageUrl(1));
+        }
+
+        [Fact]
+        public void SearchWithoutALastNameGivesTheServersError()
+        {
+            Assert.Equal("A last name is required.", Search(_StandIn.Address, "J", "").Item2);
+        }
+
+        [Theory]
+        [InlineData(7, 1, 7)]
+        [InlineData(20, 2, 10)]
+        [InlineData(23, 3, 8)]
+        [InlineData(30, 3, 10)]
+        public void PagesHoldAtMostTenRecords(int total, short pages, short recordsPerPage)
+        {
+            var response = new PredatorResponseSearch
+            {
+                total_count = total,
+                offender = Enumerable.Range(0, total).Select(i => new PredatorOffender { name = "Offender " + i }).ToList()
+            };
+
+            response.PrepareImagesHolder(3, false, 0);
+
+            Assert.Equal(pages, response.TotalPages);
+            Assert.Equal(recordsPerPage, response.MaxRecordsPerPage);
+        }
+
+        [Fact]
+        public void AFailedDownloadMarksTheImageFailed()
+        {
+            var response = new PredatorResponseSearch
+            {
+                total_count = 1,
+                offender = new List<PredatorOffender> { new PredatorOffender { image = "http://localhost:" + FreePort() + "/images/310101.png" } }
+            };
+
+            response.PrepareImagesHolder(1, false, 0);
+
+            Assert.True(SpinWait.SpinUntil(() => response.ImagesInPageReady(0), 10000));
+            Assert.False(response.offenders(0).WaitHandlesInPage[0].ImageIsLoaded);
+            Assert.NotNull(response.offenders(0).WaitHandlesInPage[0].ErrMessage);
+            string error = null;
+            Assert.True(response.CheckIfImagesInPageAreReady(1, ref error));
+        }
+
+        [Fact]
+        public void LicenceBoundCallsDeliverTheRefusal()
+        {
+            var client = new IDKHttpClient { ClientBaseAddress = _StandIn.Address, AccountNumber = 98 };
+            var registrations = new List<string>();
+            var registered = new CountdownEvent(2);
+            client.OnClientRegistrationComplete += (id, error) => { lock (registrations) registrations.Add(id + "|" + error); registered.Signal(); };
+            var device = new TaskCompletionSource<string>();
+            client.OnDeviceRegistrationCompleted += (licence, error) => device.TrySetResult(licence + "|" + error);
+            var licences = new TaskCompletionSource<ComLicenseInfo3>();
+            client.OnLicenseInfoReady += info => licences.TrySetResult(info);
+            var request = new DeviceRegRequest { RegistrationId = "R1", SerialNo = "SN1" };
+            var requests = new[] { request };
+            var locations = new LocationInfo[0];
+
+            client.RegisterClient(null, new RegistrationData(), new AccountRegistData(), new DBDownloadData(), "desk", "pw");
+            client.RegisterUpgradedClient(null, new RegistrationData(), new AccountRegistData(), new RegistrationUpgradeData(), "desk", "pw");
+            client.RegisterDevice(ref request, null, "desk", "pw");
+            client.GetLicenseInfo(null, 3, "desk", "pw", client.UtcNow);
+
+            Assert.True(registered.Wait(10000));
+            Assert.Equal(new[] { "|Error 0x1001: Licence refused.", "|Error 0x1001: Licence refused." }, registrations);
+            Assert.Equal("|No success status: Forbidden", Await(device));
+            ComLicenseInfo3 info = Await(licences);
+            Assert.Equal(1, info.Count);
+            Assert.Equal("No success status: Forbidden", info[0].ErrMsg);
+            Assert.Equal("No success status: Forbidden",
+                Assert.Throws<Exception>(() => client.TransferDeviceLicenses(ref requests, null, "desk", "pw")).Message);
+            Assert.Equal("No success status: Forbidden",
+                Assert.Throws<Exception>(() => client.GetLocationsInfoToReplace(null, "LIC", 98, ref locations, "desk", "pw")).Message);
+        }
+
+        [Fact]
+        public void SuccessfulLicenceRepliesAreRead()
+        {
+            var replies = new Dictionary<string, string>
+            {
+                { "/api/Registration/Client", "{\"Message\":\"ok\",\"Value\":{\"RegistrationID\":\"R-77\",\"DBLabelsObjKey\":\"labels-77\"}}" },
+                { "/api/Device/Register", "{\"DeviceLicence\":\"DL-1\",\"ErrorMsg\":\" \"}" },
+                { "/api/Device/Transfer", "{\"DeviceRegRespObjs\":[{\"DeviceLicence\":\"DL-2\",\"ErrorMsg\":\" \"},{\"ErrorMsg\":\"Serial unknown\"}]}" },
+                { "/api/License/Info", "{\"Licenses\":[{\"LicenseTypeID\":2,\"LicenseStatus\":1}],\"DeviceSerialNumbers\":\"SN1,SN2\"}" }
+            };
+            using (var server = new HttpListener())
+            {
+                string address = "http://localhost:" + FreePort() + "/";
+                server.Prefixes.Add(address);
+                server.Start();
+                Task.Run(() =>
+                {
+                    while (server.IsListening)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        byte[] reply = Encoding.UTF8.GetBytes(replies[context.Request.Url.AbsolutePath]);
+                        context.Response.ContentType = "application/json";
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        context.Response.Close();
+                    }
+                });
+                var client = new IDKHttpClient { ClientBaseAddress = address };
+                var registered = new TaskCompletionSource<string>();
+                client.OnClientRegistrationComplete += (id, error) => registered.TrySetResult(id + "|" + error);
+                var device = new TaskCompletionSource<string>();
+                client.OnDeviceRegistrationCompleted += (licence, error) => device.TrySetResult(licence + "|" + error);
+                var licences = new TaskCompletionSource<ComLicenseInfo3>();
+                client.OnLicenseInfoReady += info => licences.TrySetResult(info);
+                var db = new DBDownloadData();
+                var request = new DeviceRegRequest();
+                var requests = new[] { request, request };
+
+                client.RegisterClient(null, new RegistrationData(), new AccountRegistData(), db);
+                client.RegisterDevice(ref request);
+                client.GetLicenseInfo(null, 3, null, null, client.UtcNow);
+
+                Assert.Equal("R-77|", Await(registered));
+                Assert.Equal("R-77", client.RegistrationID);
+                Assert.Equal("labels-77", db.LabelsDBName);
+                Assert.Equal("DL-1|", Await(device));
+                ComLicenseInfo3 info = Await(licences);
+                Assert.Equal(1, info.Count);
+                Assert.Equal(2, info[0].LicenseTypeID);
+                Assert.Equal("SN1,SN2", info.DeviceSerialNumbers);
+                Assert.Equal(new[] { "DL-2", "Serial unknown" }, client.TransferDeviceLicenses(ref requests));
+            }
+        }
+    }
+}
