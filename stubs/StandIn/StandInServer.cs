@@ -95,7 +95,7 @@ namespace StandIn
                 Sync(x);
             else if (x.Method == "GET" && x.Path.StartsWith("images/", StringComparison.OrdinalIgnoreCase))
                 DrawImage(x);
-            else if (!ApiRoute(x) && !SearchRoute(x))
+            else if (!ApiRoute(x) && !SearchRoute(x) && !NotificationRoute(x))
                 x.Reply(404, new { Message = "No route for " + x.Method + " " + x.Path });
         }
 
