@@ -3,6 +3,7 @@ using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using GalroRia.CcssVm.HttpHelper;
 using Xunit;
@@ -116,6 +117,58 @@ namespace HttpHelper.Tests
 
             Assert.True(Await(run.ConnectionLost));
             run.Client.Stop();
+        }
+
+        [Fact]
+        public void EventsWithoutASubscriberAreSkipped()
+        {
+            // Only completion, errors and credentials are hooked: the tables, images and stop
+            // pass with no subscriber, and nothing is logged.
+            string folder = NewDataFolder(_StandIn.Address);
+            var client = new ClientSyncDataVB { RegistrationId = "00001235", AppDataPath = folder, LogFileName = "sync.log" };
+            var complete = new TaskCompletionSource<bool>();
+            var error = new TaskCompletionSource<string>();
+            client.OnSyncComplete += (hasError, param, port) => complete.TrySetResult(hasError);
+            client.OnSyncError += message => error.TrySetResult(message);
+            client.OnNewCredentialsRequest += (ref string answer, int rowsReadyToSend) => answer = "desk5,secret";
+
+            client.Start();
+
+            Assert.False(Await(complete));
+            client.Stop();
+            Assert.False(error.Task.IsCompleted);
+            Assert.False(File.Exists(Path.Combine(folder, "sync.log")));
+
+            // A lost connection, and a sync error, with no subscriber: only logged.
+            string lostFolder = NewDataFolder("http://localhost:" + FreePort() + "/");
+            var lost = new ClientSyncDataVB { AppDataPath = lostFolder, LogFileName = "sync.log" };
+            lost.OnSyncError += message => error.TrySetResult(message);
+            lost.Start();
+            Assert.True(SpinWait.SpinUntil(() => LogHolds(lostFolder, "No Internet Connection"), 10000));
+            Assert.False(error.Task.Wait(1000));
+            lost.Stop();
+            using (var skewed = new StandInFixture())
+            {
+                skewed.Server.ClockOffset = TimeSpan.FromHours(1);
+                string skewedFolder = NewDataFolder(skewed.Address);
+                var skewedClient = new ClientSyncDataVB { AppDataPath = skewedFolder, LogFileName = "sync.log" };
+                skewedClient.Start();
+                Assert.True(SpinWait.SpinUntil(() => LogHolds(skewedFolder, "Error code 401: TimeDiff:-60"), 10000));
+                skewedClient.Stop();
+                Assert.False(LogHolds(skewedFolder, "Object reference"));
+            }
+        }
+
+        private static bool LogHolds(string folder, string text)
+        {
+            try
+            {
+                return File.ReadAllText(Path.Combine(folder, "sync.log")).Contains(text);
+            }
+            catch (IOException)
+            {
+                return false;
+            }
         }
 
         [Fact]

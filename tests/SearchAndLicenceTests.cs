@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net;
@@ -72,21 +73,66 @@ namespace HttpHelper.Tests
         }
 
         [Fact]
-        public void AFailedDownloadMarksTheImageFailed()
+        public void FailedImagesAreReportedAndTheirPageIsFetchedAgain()
         {
-            var response = new PredatorResponseSearch
+            var requests = new ConcurrentDictionary<string, int>();
+            using (var server = new HttpListener())
             {
-                total_count = 1,
-                offender = new List<PredatorOffender> { new PredatorOffender { image = "http://localhost:" + FreePort() + "/images/310101.png" } }
-            };
+                string address = "http://localhost:" + FreePort() + "/";
+                server.Prefixes.Add(address);
+                server.Start();
+                Task.Run(() =>
+                {
+                    while (server.IsListening)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        string path = context.Request.Url.AbsolutePath;
+                        requests.AddOrUpdate(path, 1, (key, count) => count + 1);
+                        // The first offender's image is missing; the second's is text, no image.
+                        context.Response.StatusCode = path == "/images/1.png" ? 404 : 200;
+                        byte[] reply = Encoding.UTF8.GetBytes("no picture");
+                        context.Response.OutputStream.Write(reply, 0, reply.Length);
+                        context.Response.Close();
+                    }
+                });
+                var response = new PredatorResponseSearch
+                {
+                    total_count = 2,
+                    offender = new List<PredatorOffender>
+                    {
+                        new PredatorOffender { image = address + "images/1.png" },
+                        new PredatorOffender { image = address + "images/2.png" }
+                    }
+                };
+                string error = null;
 
-            response.PrepareImagesHolder(1, false, 0);
+                response.PrepareImagesHolder(1, false, 0);
 
-            Assert.True(SpinWait.SpinUntil(() => response.ImagesInPageReady(0), 10000));
-            Assert.False(response.offenders(0).WaitHandlesInPage[0].ImageIsLoaded);
-            Assert.NotNull(response.offenders(0).WaitHandlesInPage[0].ErrMessage);
-            string error = null;
-            Assert.True(response.CheckIfImagesInPageAreReady(1, ref error));
+                Assert.True(SpinWait.SpinUntil(() => response.CheckIfImagesInPageAreReady(1, ref error), 10000));
+                Assert.Equal("No success status: NotFound", response.offenders(0).WaitHandlesInPage[0].ErrMessage);
+                Assert.NotNull(response.offenders(1).WaitHandlesInPage[0].ErrMessage);
+                Assert.False(response.offenders(1).WaitHandlesInPage[0].ImageIsLoaded);
+                response.LoadPage(1);
+                Assert.True(SpinWait.SpinUntil(() => requests["/images/1.png"] == 2 && requests["/images/2.png"] == 2, 10000));
+                Assert.True(SpinWait.SpinUntil(() => response.CheckIfImagesInPageAreReady(1, ref error), 10000));
+                response.PrepareImagesHolder(1, false, 0);
+                Assert.True(SpinWait.SpinUntil(() => requests["/images/1.png"] == 3, 10000));
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void CyclingImagesBySizeShowsEachOnceThenWrapsToTheFirstInOrder()
+        {
+            var offender = new PredatorOffender { image = "http://localhost/images/1.png", url = "1,2,3" };
+            offender.SetImageHolders(3);
+            for (int i = 0; i < 3; i++)
+                offender.WaitHandlesInPage[i].ImageSize = 100 * (i + 1);
+            short next = 0;
+
+            var order = Enumerable.Range(0, 4).Select(cycle => offender.GetNextAvailableImageIndex(-1, true, 0, ref next)).ToArray();
+
+            Assert.Equal(new[] { 1, 2, 0, 1 }, order);
         }
 
         [Fact]

@@ -104,10 +104,25 @@ namespace GalroRia.CcssVm.HttpHelper
                         }
                         else
                         {
-                           // A null stream raises no event either; Image.FromStream throwing here
-                           // is not caught and leaves the continuation faulted.
+                           // A null stream raises no event either; content that is no image, or a
+                           // stream without a length, is reported to listeners as the error.
                            if (t3.Result != null)
-                                ProcessAsyncDownloadResponseEvent(Image.FromStream(t3.Result), offenderIndex, imgIndex, null, t3.Result.Length, callBackEvent);
+                           {
+                                Image downloadedImg;
+                                long imgSize;
+                                try
+                                {
+                                    downloadedImg = Image.FromStream(t3.Result);
+                                    imgSize = t3.Result.Length;
+                                }
+                                catch (Exception excp)
+                                {
+                                    ProcessAsyncDownloadResponseEvent(null, offenderIndex, imgIndex, HelperMethods.ProcessAggregateException(_LogFilePath, excp.Message,
+                                                                    callerMethod, null, _LogErrors, "(Image.FromStream)"), 0, callBackEvent);
+                                    return;
+                                }
+                                ProcessAsyncDownloadResponseEvent(downloadedImg, offenderIndex, imgIndex, null, imgSize, callBackEvent);
+                           }
                         }
                     });
 

@@ -97,10 +97,10 @@ namespace GalroRia.CcssVm.HttpHelper
             FileMutex fm = new FileMutex();
             if (fm.WaitOne())
             {
+                StreamWriter myStream = null;
                 try
                 {
                     string logFile = LogFilePath;
-                    StreamWriter myStream;
 
                     if (!File.Exists(logFile))
                     {
@@ -119,8 +119,9 @@ namespace GalroRia.CcssVm.HttpHelper
                 }
                 catch
                 {
-                    // Any write failure is swallowed, but the mutex is still released so other
-                    // writers are not blocked.
+                    // Any write failure is swallowed, but the log file is closed and the mutex is
+                    // still released so other writers are not blocked.
+                    myStream?.Dispose();
                     fm.Release();
                 }
             }
@@ -352,8 +353,9 @@ namespace GalroRia.CcssVm.HttpHelper
             OsIs64Bit = false;
             try
             {
-                ManagementObjectSearcher s = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                var moz = s.Get()
+                using ManagementObjectSearcher s = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection found = s.Get();
+                using var moz = found
                    .Cast<ManagementObject>()
                    .FirstOrDefault();
 

@@ -217,7 +217,7 @@ namespace GalroRia.CcssVm.HttpHelper
                 List<ETableName> TSetsToSync = (List<ETableName>)p[0];
                 if (TSetsToSync.Contains(ETableName.Labels))
                 {
-                    OnLabelsSettingsChanged(false,null);
+                    OnLabelsSettingsChanged?.Invoke(false,null);
                 }
                 if (TSetsToSync.Contains(ETableName.GlobalSettingsLicense))
                 {
@@ -237,9 +237,9 @@ namespace GalroRia.CcssVm.HttpHelper
                     }
                     LicensesInfo.Licenses = licInfoArr;
 
-                    OnLicenseCodeChanged(LicensesInfo);
+                    OnLicenseCodeChanged?.Invoke(LicensesInfo);
                 }
-                // Unlike the handlers above, the global settings event is raised only when a
+                // Like the handlers above, the global settings event is raised only when a
                 // subscriber is attached.
                 if (TSetsToSync.Contains(ETableName.Globals) && OnGlobalSettingsChanged != null)
                 {
@@ -260,7 +260,7 @@ namespace GalroRia.CcssVm.HttpHelper
                     // The "TimeDiff:" marker is reworded so the client shows a readable clock
                     // message, and messages without it pass through unchanged. An empty message is
                     // logged but never raised.
-                    OnSyncError(e.Message.Replace("TimeDiff:", "Local system time out of sync:"));
+                    OnSyncError?.Invoke(e.Message.Replace("TimeDiff:", "Local system time out of sync:"));
                 }
             }
         }
@@ -276,7 +276,7 @@ namespace GalroRia.CcssVm.HttpHelper
                 {
                     HelperMethods.WriteToLog(_ApplicationDataPath + _LogFileName, "Warning: ", "No Internet Connection to Sync Base URL", HttpClientMethods.OnInternetConnectionChanged);
                 }
-                OnInternetConnectionChanged(!IsConnected,null);
+                OnInternetConnectionChanged?.Invoke(!IsConnected,null);
             }
         }
         private void SyncStop(ResponseErrorMsg e, object[] p)
@@ -285,18 +285,18 @@ namespace GalroRia.CcssVm.HttpHelper
             // when it stopped normally.
             if (e != null)
             {
-                OnSyncStop(true, null);
+                OnSyncStop?.Invoke(true, null);
             }
             else
             {
-                OnSyncStop(false, null);
+                OnSyncStop?.Invoke(false, null);
             }
         }
         private void OnSyncCompleteEvent(ResponseErrorMsg e, object[] p)
         {
             if (e != null)
             {
-                OnSyncComplete(true, string.Format("Synchronization Failed!: {0}", e.Message), 0);
+                OnSyncComplete?.Invoke(true, string.Format("Synchronization Failed!: {0}", e.Message), 0);
             }
             else
             {
@@ -316,11 +316,11 @@ namespace GalroRia.CcssVm.HttpHelper
                             Int32 PortNumber = Convert.ToInt32(p[1]);
                             // The time is sent as month/day/year with a 24-hour clock, using the
                             // current culture's date separator.
-                            OnSyncComplete(false, ClientUtcTime.ToString("MM/dd/yyyy HH:mm:ss"), PortNumber);
+                            OnSyncComplete?.Invoke(false, ClientUtcTime.ToString("MM/dd/yyyy HH:mm:ss"), PortNumber);
                         }
                         else
                         {
-                            OnSyncComplete(false, ClientUtcTime.ToString("MM/dd/yyyy HH:mm:ss"), 0);
+                            OnSyncComplete?.Invoke(false, ClientUtcTime.ToString("MM/dd/yyyy HH:mm:ss"), 0);
                         }
                     }
                     catch
@@ -337,13 +337,13 @@ namespace GalroRia.CcssVm.HttpHelper
             // string.
             if(e!=null)
             {
-                OnImageSyncCompleted(true, e.Message);
+                OnImageSyncCompleted?.Invoke(true, e.Message);
             }
             else
             {
                 if(p!=null && p.Length>0)
                 {
-                    OnImageSyncCompleted(false, ((int)p[0]).ToString());
+                    OnImageSyncCompleted?.Invoke(false, ((int)p[0]).ToString());
                 }
             }
         }

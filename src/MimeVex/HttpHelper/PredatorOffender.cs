@@ -139,8 +139,8 @@ namespace GalroRia.CcssVm.HttpHelper
         }
 
         /// <summary>
-        /// A negative ImageIndex cycles: returns the next index in order, wrapping to 0, and sets
-        /// NextImageNumber 1-based.
+        /// A negative ImageIndex cycles: returns the next index in order, wrapping to the first in
+        /// order, and sets NextImageNumber 1-based.
         /// </summary>
         internal int GetNextAvailableImageIndex(int ImageIndex, bool orderImagesBySize, int FirstIndexWhenOrdering,
                                                 ref short NextImageNumber)
@@ -165,7 +165,7 @@ namespace GalroRia.CcssVm.HttpHelper
                 }
                 else
                 {
-                    imgIndex = 0;
+                    imgIndex = _ImagesSizeOrder[0, 0];
                     _CurOrderedImageIndex = 0; //Restart
                 }
 
@@ -205,10 +205,11 @@ namespace GalroRia.CcssVm.HttpHelper
             {   
                 if (i > 0 && _ImagesSizeOrder[i, 1] > greater)
                 {
-                    _ImagesSizeOrder[i - 1, 0] = i;
+                    int smallerIndex = _ImagesSizeOrder[i - 1, 0];
+                    _ImagesSizeOrder[i - 1, 0] = _ImagesSizeOrder[i, 0];
                     _ImagesSizeOrder[i - 1, 1] = _ImagesSizeOrder[i, 1];
 
-                    _ImagesSizeOrder[i, 0] = i - 1;
+                    _ImagesSizeOrder[i, 0] = smallerIndex;
                     _ImagesSizeOrder[i, 1] = greater;
                 }
 

@@ -176,7 +176,7 @@ namespace GalroRia.CcssVm.HttpHelper
             finally
             {
                 // Runs even after a logged failure so the list is always released.
-                offender.Clear();
+                offender?.Clear();
                 offender = null;
             }
         }
@@ -273,8 +273,7 @@ namespace GalroRia.CcssVm.HttpHelper
             }
         }
         /// <summary>
-        /// -1 until the first page loads; CompleteDownloadImage credits results to this page,
-        /// whichever page they belong to.
+        /// -1 until the first page loads, and again each time PrepareImagesHolder resets the pages.
         /// </summary>
         private short _CurrentPageIndex = -1;
 
@@ -476,6 +475,7 @@ namespace GalroRia.CcssVm.HttpHelper
                 _ImagesStateInPage[i].TotalOffendersInPage = -1;
                 _ImagesInPageReady[i] = false;
             }
+            _CurrentPageIndex = -1;
 
             LoadPage(1);
         }
@@ -544,8 +544,8 @@ namespace GalroRia.CcssVm.HttpHelper
         }
 
         /// <summary>
-        /// Each call subtracts finished default images again from ImagesCountNotLoadedInPage, so
-        /// the counter falls on every poll.
+        /// Loaded default images come off ImagesCountNotLoadedInPage once, when the last default
+        /// image has finished (loaded or failed) and the page is marked complete.
         /// </summary>
         private bool DefaultImagesInPageReady(int pageIndex, int recordsInCurrentPage, int firstOffenderIndexInPage)
         {
@@ -559,15 +559,17 @@ namespace GalroRia.CcssVm.HttpHelper
                         || !string.IsNullOrEmpty(offender[curPageImagesCountId].WaitHandlesInPage[0].ErrMessage)
                        )
                     {
-                        _ImagesStateInPage[pageIndex].ImagesCountNotLoadedInPage -= 1;
                         count++;
                     }
 
                     curPageImagesCountId++;
                 }
 
-                // Marked complete after the first check even if images are still pending.
-                _ImagesStateInPage[pageIndex].PageLoadComplete = true;
+                if (count == _ImagesStateInPage[pageIndex].TotalOffendersInPage && !_ImagesStateInPage[pageIndex].PageLoadComplete)
+                {
+                    _ImagesStateInPage[pageIndex].ImagesCountNotLoadedInPage -= _ImagesStateInPage[pageIndex].DefaultImagesCountLoadedInPage;
+                    _ImagesStateInPage[pageIndex].PageLoadComplete = true;
+                }
                 return count == _ImagesStateInPage[pageIndex].TotalOffendersInPage;
             }
             else
@@ -654,14 +656,15 @@ namespace GalroRia.CcssVm.HttpHelper
                 offender[offenderIndex].WaitHandlesInPage[ImgIndex].ImageSize = (int)ImgSize;
             }
 
-            // Default images count toward the current page whether they succeeded or failed.
-            if (ImgIndex == 0)
+            // Loaded default images count toward the page that holds the offender.
+            if (ImgIndex == 0 && ErrMsg == null)
             {
-                _ImagesStateInPage[_CurrentPageIndex].DefaultImagesCountLoadedInPage += 1;
+                int pageIndex = offenderIndex / _MaxRecordsPerPage;
+                _ImagesStateInPage[pageIndex].DefaultImagesCountLoadedInPage += 1;
 
-                if (_ImagesStateInPage[_CurrentPageIndex].DefaultImagesCountLoadedInPage
-                    == _ImagesStateInPage[_CurrentPageIndex].TotalOffendersInPage)
-                    _ImagesInPageReady[_CurrentPageIndex] = true;
+                if (_ImagesStateInPage[pageIndex].DefaultImagesCountLoadedInPage
+                    == _ImagesStateInPage[pageIndex].TotalOffendersInPage)
+                    _ImagesInPageReady[pageIndex] = true;
             }
         }
 
