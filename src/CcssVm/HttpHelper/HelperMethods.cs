@@ -97,10 +97,10 @@ namespace GalroRia.CcssVm.HttpHelper
             FileMutex fm = new FileMutex();
             if (fm.WaitOne())
             {
-                StreamWriter myStream = null;
                 try
                 {
                     string logFile = LogFilePath;
+                    StreamWriter myStream;
 
                     if (!File.Exists(logFile))
                     {
@@ -119,9 +119,8 @@ namespace GalroRia.CcssVm.HttpHelper
                 }
                 catch
                 {
-                    // Any write failure is swallowed, but the log file is closed and the mutex is
-                    // still released so other writers are not blocked.
-                    myStream?.Dispose();
+                    // Any write failure is swallowed, but the mutex is still released so other
+                    // writers are not blocked.
                     fm.Release();
                 }
             }
