@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using GalroRia.CcssVm.HttpHelper;
@@ -76,25 +74,16 @@ namespace HttpHelper.Tests
         public void FailedImagesAreReportedAndTheirPageIsFetchedAgain()
         {
             var requests = new ConcurrentDictionary<string, int>();
-            using (var server = new HttpListener())
+            string address;
+            using (Serve(context =>
             {
-                string address = "http://localhost:" + FreePort() + "/";
-                server.Prefixes.Add(address);
-                server.Start();
-                Task.Run(() =>
-                {
-                    while (server.IsListening)
-                    {
-                        HttpListenerContext context = server.GetContext();
-                        string path = context.Request.Url.AbsolutePath;
-                        requests.AddOrUpdate(path, 1, (key, count) => count + 1);
-                        // The first offender's image is missing; the second's is text, no image.
-                        context.Response.StatusCode = path == "/images/1.png" ? 404 : 200;
-                        byte[] reply = Encoding.UTF8.GetBytes("no picture");
-                        context.Response.OutputStream.Write(reply, 0, reply.Length);
-                        context.Response.Close();
-                    }
-                });
+                string path = context.Request.Url.AbsolutePath;
+                requests.AddOrUpdate(path, 1, (key, count) => count + 1);
+                // The first offender's image is missing; the second's is text, no image.
+                context.Response.StatusCode = path == "/images/1.png" ? 404 : 200;
+                return "no picture";
+            }, out address))
+            {
                 var response = new PredatorResponseSearch
                 {
                     total_count = 2,
@@ -117,7 +106,6 @@ namespace HttpHelper.Tests
                 Assert.True(SpinWait.SpinUntil(() => response.CheckIfImagesInPageAreReady(1, ref error), 10000));
                 response.PrepareImagesHolder(1, false, 0);
                 Assert.True(SpinWait.SpinUntil(() => requests["/images/1.png"] == 3, 10000));
-                server.Stop();
             }
         }
 
@@ -177,22 +165,13 @@ namespace HttpHelper.Tests
                 { "/api/Device/Transfer", "{\"DeviceRegRespObjs\":[{\"DeviceLicence\":\"DL-2\",\"ErrorMsg\":\" \"},{\"ErrorMsg\":\"Serial unknown\"}]}" },
                 { "/api/License/Info", "{\"Licenses\":[{\"LicenseTypeID\":2,\"LicenseStatus\":1}],\"DeviceSerialNumbers\":\"SN1,SN2\"}" }
             };
-            using (var server = new HttpListener())
+            string address;
+            using (Serve(context =>
             {
-                string address = "http://localhost:" + FreePort() + "/";
-                server.Prefixes.Add(address);
-                server.Start();
-                Task.Run(() =>
-                {
-                    while (server.IsListening)
-                    {
-                        HttpListenerContext context = server.GetContext();
-                        byte[] reply = Encoding.UTF8.GetBytes(replies[context.Request.Url.AbsolutePath]);
-                        context.Response.ContentType = "application/json";
-                        context.Response.OutputStream.Write(reply, 0, reply.Length);
-                        context.Response.Close();
-                    }
-                });
+                context.Response.ContentType = "application/json";
+                return replies[context.Request.Url.AbsolutePath];
+            }, out address))
+            {
                 var client = new IDKHttpClient { ClientBaseAddress = address };
                 var registered = new TaskCompletionSource<string>();
                 client.OnClientRegistrationComplete += (id, error) => registered.TrySetResult(id + "|" + error);

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
 using StandIn;
 using Xunit;
@@ -29,6 +30,29 @@ namespace HttpHelper.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             return port;
+        }
+
+        /// <summary>
+        /// A local server on a free port that answers each request with the text that reply gives
+        /// (reply may also set the status or content type); stopped by disposing it.
+        /// </summary>
+        public static HttpListener Serve(Func<HttpListenerContext, string> reply, out string address)
+        {
+            var server = new HttpListener();
+            address = "http://localhost:" + FreePort() + "/";
+            server.Prefixes.Add(address);
+            server.Start();
+            Task.Run(() =>
+            {
+                while (server.IsListening)
+                {
+                    HttpListenerContext context = server.GetContext();
+                    byte[] body = Encoding.UTF8.GetBytes(reply(context));
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            return server;
         }
 
         /// <summary>
