@@ -48,19 +48,19 @@ namespace GalroRia.CcssVm.HttpHelper
             {
                 // The enum value is used directly as an array index, so a caller method outside
                 // 0..totalMethodsToTrack-1 throws and falls through to the catch below.
-                var hashcode = (int)callerMethod;
-                int counter = lastErrorCounters[hashcode];
-                long stampDate = Interlocked.Read(ref lastErrorStampDateTicks[hashcode]);
+                var methodIndex = (int)callerMethod;
+                int counter = lastErrorCounters[methodIndex];
+                long stampDate = Interlocked.Read(ref lastErrorStampDateTicks[methodIndex]);
                 // On the first error for a method this stores ErrorMsg and returns it, so a new
                 // message and an empty counter both take the logging branch.
-                string lastMessage = lastErrorMessages.GetOrAdd((int)callerMethod, ErrorMsg);
+                string lastMessage = lastErrorMessages.GetOrAdd(methodIndex, ErrorMsg);
                 // A repeat of the same message while the counter is non-zero is only counted, not
                 // written, so identical errors collapse into one entry.
                 if (counter == 0 || ErrorMsg != lastMessage)
                 {
                     // Update error counters on the first error if zero or new error
                     // message, skip others
-                    if (lastErrorMessages.TryUpdate((int)callerMethod, ErrorMsg, lastMessage))
+                    if (lastErrorMessages.TryUpdate(methodIndex, ErrorMsg, lastMessage))
                     {
                         // Write the last error counter to log if more than ten
                         if (counter > 10)
@@ -71,14 +71,14 @@ namespace GalroRia.CcssVm.HttpHelper
                             WriteToLog(LogFilePath, string.Format("{0}({1} times in the last {2:N0} min.)", callerMethod, counter, (DateTime.Now - new DateTime(stampDate)).TotalMinutes), lastMessage);
                         }
                         // Restarts the run at one, counting the error being logged now.
-                        Interlocked.Exchange(ref lastErrorCounters[hashcode], 1);
-                        Interlocked.Exchange(ref lastErrorStampDateTicks[hashcode], DateTime.Now.Ticks);
+                        Interlocked.Exchange(ref lastErrorCounters[methodIndex], 1);
+                        Interlocked.Exchange(ref lastErrorStampDateTicks[methodIndex], DateTime.Now.Ticks);
                     }
                     WriteToLog(LogFilePath, ErrDescription, ErrorMsg);
                 }
                 else
                 {
-                    Interlocked.Add(ref lastErrorCounters[hashcode], 1);
+                    Interlocked.Add(ref lastErrorCounters[methodIndex], 1);
                     return;
                 }
             }
@@ -134,19 +134,19 @@ namespace GalroRia.CcssVm.HttpHelper
         {
             if (lastErrorCounters != null)
             {
-                for (int hashcode = 0; hashcode < lastErrorCounters.Length; hashcode++)
+                for (int methodIndex = 0; methodIndex < lastErrorCounters.Length; methodIndex++)
                 {
-                    if (lastErrorCounters[hashcode] > 5)
+                    if (lastErrorCounters[methodIndex] > 5)
                     {
                         // Adds an empty entry for methods that never logged; an empty message
                         // suppresses the summary.
-                        var lastMessage = lastErrorMessages.GetOrAdd((int)hashcode, "");
+                        var lastMessage = lastErrorMessages.GetOrAdd(methodIndex, "");
                         if (!String.IsNullOrEmpty(lastMessage))
                         {
-                            WriteToLog(LogFilePath, string.Format("{0}({1} times in the last {2:N0} min.)", (HttpClientMethods)hashcode, lastErrorCounters[hashcode], (DateTime.Now - new DateTime(Interlocked.Read(ref lastErrorStampDateTicks[hashcode]))).TotalMinutes), lastMessage);
+                            WriteToLog(LogFilePath, string.Format("{0}({1} times in the last {2:N0} min.)", (HttpClientMethods)methodIndex, lastErrorCounters[methodIndex], (DateTime.Now - new DateTime(Interlocked.Read(ref lastErrorStampDateTicks[methodIndex]))).TotalMinutes), lastMessage);
                         }
                     }
-                    Interlocked.Exchange(ref lastErrorCounters[hashcode], 0);
+                    Interlocked.Exchange(ref lastErrorCounters[methodIndex], 0);
                 }
             }
         }
@@ -339,10 +339,10 @@ namespace GalroRia.CcssVm.HttpHelper
         {
             string osVersion, osServicePackVersion;
             bool osIs64Bit;
-            var _osFriendlyName = GetOSFriendlyName("Unknown", out osVersion, out osServicePackVersion, out osIs64Bit);
+            var osFriendlyName = GetOSFriendlyName("Unknown", out osVersion, out osServicePackVersion, out osIs64Bit);
             // With no WMI data the name is null, giving just " 32-bit"; if WMI throws it becomes
             // "Unknown (message)" with the bitness appended.
-            return _osFriendlyName + (osIs64Bit ? " 64-bit" : " 32-bit");
+            return osFriendlyName + (osIs64Bit ? " 64-bit" : " 32-bit");
         }
 
         internal static string GetOSFriendlyName(string DefaultValue, out string osVersion, out string osServicePackVersion, out bool OsIs64Bit)
@@ -352,25 +352,25 @@ namespace GalroRia.CcssVm.HttpHelper
             OsIs64Bit = false;
             try
             {
-                using ManagementObjectSearcher s = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
-                using ManagementObjectCollection found = s.Get();
-                using var moz = found
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_OperatingSystem");
+                using ManagementObjectCollection found = searcher.Get();
+                using var operatingSystem = found
                    .Cast<ManagementObject>()
                    .FirstOrDefault();
 
                 // If Version is missing every out value stays null and the result is null, not
                 // DefaultValue.
-                if (moz != null && moz.Properties["Version"] != null)
+                if (operatingSystem != null && operatingSystem.Properties["Version"] != null)
                 {
-                    osVersion = moz.Properties["Version"].Value.ToString();
+                    osVersion = operatingSystem.Properties["Version"].Value.ToString();
 
-                    if (moz.Properties["Caption"] != null)
+                    if (operatingSystem.Properties["Caption"] != null)
                     {
-                        OSFriendlyName = moz.Properties["Caption"].Value.ToString();
+                        OSFriendlyName = operatingSystem.Properties["Caption"].Value.ToString();
 
-                        if (moz.Properties["ServicePackMajorVersion"] != null)
+                        if (operatingSystem.Properties["ServicePackMajorVersion"] != null)
                         {
-                            osServicePackVersion = moz.Properties["ServicePackMajorVersion"].Value.ToString();
+                            osServicePackVersion = operatingSystem.Properties["ServicePackMajorVersion"].Value.ToString();
                         }
 
                         // Bitness comes from the runtime, not from WMI, and is set only when

@@ -13,7 +13,7 @@ namespace GalroRia.CcssVm.HttpHelper
         /// <summary>
         /// Never called, but required because AxHost has no parameterless constructor.
         /// </summary>
-        private ImageConverter(string foo): base(foo) { }
+        private ImageConverter(string clsid): base(clsid) { }
 
         /// <summary>
         /// Converts an StdPicture COM object to a Image.IPicture instance.

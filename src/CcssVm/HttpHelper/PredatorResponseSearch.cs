@@ -302,7 +302,6 @@ namespace GalroRia.CcssVm.HttpHelper
                 if (offender[offenderImageId].AvailableImages <= 0)
                     return null;
 
-                int recordsInCurrentPage = _ImagesStateInPage[pageIndex].TotalOffendersInPage;
                 // Refuses every image while no default image of the page has arrived.
                 if(_ImagesStateInPage[pageIndex].DefaultImagesCountLoadedInPage == 0)
                 {
